@@ -1,5 +1,4 @@
 using System;
-using Agilent.ModularInstruments.PXIeRf.RF;
 
 namespace Agilent.ModularInstruments.PXIeRf.Cal
 {

@@ -1,5 +1,4 @@
 using System;
-using Keysight.ModularInstruments.Core.Module;
 using Keysight.ModularInstruments.Core.Utility;
 using Keysight.ModularInstruments.Core.Flash;
 using Keysight.ModularInstruments.Core.DspLib;

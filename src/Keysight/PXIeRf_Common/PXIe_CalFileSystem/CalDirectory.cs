@@ -2,11 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography;
-#if APOGEE_SUPPORT
-using Keysight.ModularInstruments.Core.Addendum;
-#else
-using Keysight.ModularInstruments.Core.NonProduction;
-#endif
 using Keysight.ModularInstruments.Core.Utility;
 
 namespace Agilent.ModularInstruments.PXIeRf.Cal.Flash

@@ -1,8 +1,3 @@
-#if APOGEE_SUPPORT
-using Keysight.ModularInstruments.Core.Addendum;
-#else
-using Keysight.ModularInstruments.Core.NonProduction;
-#endif
 using Keysight.ModularInstruments.Core.Utility;
 using System;
 using System.Collections.Generic;
