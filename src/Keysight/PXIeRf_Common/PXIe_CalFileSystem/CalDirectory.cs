@@ -110,6 +110,7 @@ namespace Agilent.ModularInstruments.PXIeRf.Cal.Flash
 
             mDirHeader.MD5Hash = computedMD5;
             mDirHeader.SerializeToByteArray(localCopy, 0, false);
+            flashStreamWriter.Seek(0, SeekOrigin.Begin);
             flashStreamWriter.Write(localCopy, 0, localCopy.Length);
             return;
         }
