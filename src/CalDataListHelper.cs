@@ -219,6 +219,7 @@ namespace Agilent.ModularInstruments.PXIeRf.Cal
 
             int ranks = values.Length;
             list.Add(ranks);
+            list.Add(Array.ConvertAll(values, array => array.Length));
 
             for (int i = 0; i < ranks; ++i)
             {
