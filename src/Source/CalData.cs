@@ -195,7 +195,7 @@ namespace Agilent.ModularInstruments.PXIeRf.Cal
         {
             if (lower_index == array_reference.GetLength(1) - 1)
             {
-                return (short)array_reference[row_index, lower_index];
+                return array_reference[row_index, lower_index];
             }
             float slope;
             float intercept;
@@ -204,7 +204,7 @@ namespace Agilent.ModularInstruments.PXIeRf.Cal
 
             if (y2 == y1)
             {
-                return (short)array_reference[row_index, lower_index];
+                return array_reference[row_index, lower_index];
             }
             slope = (value - y1) / (y2 - y1);
             intercept = array_reference[row_index, lower_index];
