@@ -9,11 +9,11 @@ namespace Agilent.PXIeRf.Tests
     {
         private readonly CalData mCalData = new CalData();
 
-        // Row 0 holds the column headers and column 0 the row headers: 0, 10, 20, 30, 40.
-        private static short[,] HeaderTable()
+        // Row 0 holds the column headers and column 0 the row headers: 0, 10, 20, ...
+        private static short[,] HeaderTable(int size)
         {
-            var table = new short[5, 5];
-            for (int i = 0; i < 5; i++)
+            var table = new short[size, size];
+            for (int i = 0; i < size; i++)
             {
                 table[0, i] = (short)(10 * i);
                 table[i, 0] = (short)(10 * i);
@@ -59,7 +59,7 @@ namespace Agilent.PXIeRf.Tests
         [Fact]
         public void SearchesRowAndColumnIndices()
         {
-            var shorts = HeaderTable();
+            var shorts = HeaderTable(5);
             var floats = ToFloat(shorts);
             foreach (var (value, index) in new[] { (15, 1), (20, 2), (35, 3), (50, 4) })
             {
@@ -70,6 +70,8 @@ namespace Agilent.PXIeRf.Tests
             }
 
             Assert.Equal(new[] { 3, 1 }, mCalData.SearchIndices_2D(30, 10, ref shorts));
+            var eight = HeaderTable(8);
+            Assert.Equal(new[] { 6, 4 }, mCalData.SearchIndices_2D(65, 45, ref eight));
         }
 
         [Fact]

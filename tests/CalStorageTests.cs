@@ -137,7 +137,7 @@ namespace Agilent.PXIeRf.Tests
             Assert.Contains(module.ErrorLog.Warnings, w => w.Contains("Incompatible cal file version") && w.Contains("Will attempt to load from Factory Cal."));
 
             collection.OutputPower.Selected = true;
-            collection.LoadCalModels(User);
+            Assert.False(collection.LoadCalModels(User));
             Assert.Equal(Factory, collection.OutputPower.DataSource);
             Assert.IsType<CalFileVersionException>(Assert.Single(module.ErrorLog.Errors));
         }
@@ -219,6 +219,18 @@ namespace Agilent.PXIeRf.Tests
 
             Assert.False(collection.FilePresent(collection.OutputPower, User));
             Assert.Equal(Factory, new ExampleCalCollection(module).OutputPower.DataSource);
+            Assert.False(collection.DeleteCalModels(User));
+        }
+
+        [Fact]
+        public void WriteThatDoesNotFitTheCalAreaFails()
+        {
+            var module = new ExampleModule();
+            Align(module.Calibration.OutputPower, 1);
+            module.Calibration.OutputPower.Corrections = new double[4096 * ExampleModule.BlocksPerCalArea / sizeof(double)];
+
+            Assert.False(module.Calibration.WriteCalModels(User));
+            Assert.IsType<IOException>(Assert.Single(module.ErrorLog.Errors));
         }
 
         [Fact]

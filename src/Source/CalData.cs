@@ -477,6 +477,10 @@ namespace Agilent.ModularInstruments.PXIeRf.Cal
                     col_index = col_index + step_halve;
                 }
             }
+            if (column_value < array_reference[0, col_index])
+            {
+                col_index--;
+            }
 
 
             //// For row search, skip the header row and column.
@@ -495,6 +499,10 @@ namespace Agilent.ModularInstruments.PXIeRf.Cal
                     step_halve = step_halve / 2;
                     count = count + step_halve;
                 }
+            }
+            if (row_value < array_reference[count, 0])
+            {
+                count--;
             }
 
             //// return a new array with the valid row and column indices.

@@ -209,6 +209,7 @@ namespace Agilent.PXIeRf.Common.CalFileSystem
 						catch (Exception e)
 						{
 							mModuleBase.ErrorLog.AddError (e);
+							returnStatus = calLoadStatus = false;
 						}
 						if (calLoadStatus)
 						{
@@ -309,10 +310,10 @@ namespace Agilent.PXIeRf.Common.CalFileSystem
 					if (deleteOrAdd == WriteAction.addCheckedFiles)
 					{
                         if (mCalModelCollection[i].DataSource != Cal.CalDataSources.Default || AllowDefaultWrites)
-						    wtStatus |= calFileSystem.Add(mCalModelCollection[i]);
+						    wtStatus &= calFileSystem.Add(mCalModelCollection[i]);
 					}
 					else
-						wtStatus |= calFileSystem.Remove(i);
+						wtStatus &= calFileSystem.Remove(i);
 				}
 			}
 
@@ -323,6 +324,7 @@ namespace Agilent.PXIeRf.Common.CalFileSystem
 			catch (Exception e)
 			{
 				mModuleBase.ErrorLog.AddError (e);
+				wtStatus = false;
 			}
 			UpdateCalFilesPresent(calFileSystem);
 			calFileSystem.Close();
