@@ -21,7 +21,7 @@ namespace Agilent.ModularInstruments.PXIeRf.Cal
             {
                 throw new Exception("List was empty when attempting to read data.");
             }
-            if (list.Count < offset)
+            if (list.Count <= offset)
             {
                 throw new Exception(string.Format("List count too short for requested offset ({0})", offset));
             }

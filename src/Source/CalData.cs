@@ -52,7 +52,7 @@ namespace Agilent.ModularInstruments.PXIeRf.Cal
         #region inti/dump calibration data in a 2D array of integer type.
         internal void InitCalData(String pathname, ref int[, ] array_reference)
         {
-            StreamReader sr = new StreamReader(pathname);
+            using (StreamReader sr = new StreamReader(pathname))
             for (int m = 0; m < array_reference.GetLength(0); m++)
             {
                 for (int n = 0; n < array_reference.GetLength(1); n++)
@@ -60,7 +60,6 @@ namespace Agilent.ModularInstruments.PXIeRf.Cal
                     array_reference[m, n] = Convert.ToInt32(sr.ReadLine());
                 }
             }  
-            sr.Close();
         }
         internal void DumpCalData(String pathname, ref int[, ] array_reference)
         {
@@ -83,7 +82,7 @@ namespace Agilent.ModularInstruments.PXIeRf.Cal
         #region init/dump calibration data in a 2D array of single type.
         internal void InitCalData(String pathname, ref float[, ] array_reference)
         {
-            StreamReader sr = new StreamReader(pathname);
+            using (StreamReader sr = new StreamReader(pathname))
             for (int m = 0; m < array_reference.GetLength(0); m++)
             {
                 for (int n = 0; n < array_reference.GetLength(1); n++)
@@ -91,7 +90,6 @@ namespace Agilent.ModularInstruments.PXIeRf.Cal
                     array_reference[m, n] = Convert.ToSingle(sr.ReadLine());
                 }
             }
-            sr.Close();
         }
         internal void DumpCalData(String pathname, ref float[, ] array_reference)
         {
@@ -114,7 +112,7 @@ namespace Agilent.ModularInstruments.PXIeRf.Cal
         #region inti/dump calibration data in a 2D array of short type.
         internal void InitCalData(String pathname, ref short[,] array_reference)
         {
-            StreamReader sr = new StreamReader(pathname);
+            using (StreamReader sr = new StreamReader(pathname))
             for (int m = 0; m < array_reference.GetLength(0); m++)
             {
                 for (int n = 0; n < array_reference.GetLength(1); n++)
@@ -122,7 +120,6 @@ namespace Agilent.ModularInstruments.PXIeRf.Cal
                     array_reference[m, n] = Convert.ToInt16(sr.ReadLine());
                 }
             }
-            sr.Close();
         }
         //This routine is useful to create initial rows of drive and power tables
         internal void DumpCalData(String pathname, ref short[,] array_reference)
@@ -146,12 +143,11 @@ namespace Agilent.ModularInstruments.PXIeRf.Cal
         #region inti/dump calibration data in a 1D array of double type.
         internal void InitCalData(String pathname, ref double[] array_reference)
         {
-            StreamReader sr = new StreamReader(pathname);
+            using (StreamReader sr = new StreamReader(pathname))
             for (int n = 0; n < array_reference.GetLength(0); n++)
             {
                 array_reference[n] = Convert.ToDouble(sr.ReadLine());
             }
-            sr.Close();
         }
         //This routine is useful to create initial rows of drive and power tables
         internal void DumpCalData(String pathname, ref double[] array_reference)

@@ -616,7 +616,7 @@ namespace Agilent.PXIeRf.Common.CalFileSystem
 				filename = "readData";
 			else
 				filename = "writeData";
-			FileStream fileStream = new FileStream(filename, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+			FileStream fileStream = new FileStream(filename, FileMode.Create, FileAccess.ReadWrite);
 			fileStream.Write(fileData, 0, fileData.Length);
 			fileStream.Close();
 		}

@@ -106,7 +106,9 @@ namespace Agilent.ModularInstruments.PXIeRf.Cal.Flash
             mDirHeader.SerializeToByteArray(localCopy, 0, true);
 
             // compute the md5 for Start
-            Byte[] computedMD5 = MD5.Create().ComputeHash(localCopy, 20, localCopy.Length - 20);
+            Byte[] computedMD5;
+            using (var hashGenerator = MD5.Create())
+                computedMD5 = hashGenerator.ComputeHash(localCopy, 20, localCopy.Length - 20);
 
             mDirHeader.MD5Hash = computedMD5;
             mDirHeader.SerializeToByteArray(localCopy, 0, false);
@@ -143,7 +145,9 @@ namespace Agilent.ModularInstruments.PXIeRf.Cal.Flash
             reader.Read(directoryInfo, 0, directorySize);
             // now compute the md5 of that size. 
             // Can hash the whole directory entry since we had to fill out each entry to make a new List in the first place, sorted by start adddress.
-            Byte[] computedMD5 = MD5.Create().ComputeHash(directoryInfo, 20, directorySize - 20);
+            Byte[] computedMD5;
+            using (var hashGenerator = MD5.Create())
+                computedMD5 = hashGenerator.ComputeHash(directoryInfo, 20, directorySize - 20);
 
             if (!ByteArraysAreEqual(computedMD5, mDirHeader.MD5Hash))
             {

@@ -65,7 +65,7 @@ namespace Agilent.ModularInstruments.PXIeRf.Cal.Flash
                     // has to free agian.
                     if (mReadStream == mWriteStream)
                     {
-                        mReadStream.Close();
+                        mReadStream?.Close();
                     }
                     else
                     {
@@ -149,6 +149,7 @@ namespace Agilent.ModularInstruments.PXIeRf.Cal.Flash
                 }
             }
             while (restart);
+            hashGenerator.Dispose();
 
             // Make sure nothing changed in processing.
             if (Count != mSerializedFileArrays.Count)
@@ -184,8 +185,8 @@ namespace Agilent.ModularInstruments.PXIeRf.Cal.Flash
 
             // compute the md5 for that buffer.
             dirEntry.FileSize_Bytes = fileData.Length;
-            var hashGenerator = MD5.Create();
-            dirEntry.MD5Hash = hashGenerator.ComputeHash(fileData);
+            using (var hashGenerator = MD5.Create())
+                dirEntry.MD5Hash = hashGenerator.ComputeHash(fileData);
             mSerializedFileArrays[calModel.ID] = fileData;
             this[calModel.ID] = dirEntry;
             return true;
@@ -235,6 +236,7 @@ namespace Agilent.ModularInstruments.PXIeRf.Cal.Flash
                 }
                 while (currentWritePosition < lastAdd + 16);
             }
+            hashGenerator.Dispose();
             // 2) Write Directory (now it knows where all the data is. and the header was updated for the computed HASH.)
             WriteDirectoryToFlash(stream);
 
@@ -266,12 +268,15 @@ namespace Agilent.ModularInstruments.PXIeRf.Cal.Flash
 
             if (fileExists && localBytes != null && ContainsKey(fileID))
             {
-                byte[] foundHash = MD5.Create().ComputeHash(localBytes);
+                byte[] foundHash;
+                using (var hashGenerator = MD5.Create())
+                    foundHash = hashGenerator.ComputeHash(localBytes);
                 DirectoryEntry fileEntry = base[fileID];
                 if (!ByteArraysAreEqual(foundHash, fileEntry.MD5Hash))
                 {
                     var corruptionData = "Failed to read file data. Data Hash does not match directory value.";
                     var strWithPrefix = string.Format("{0} FileID:{1}. {2}", Name, fileID.ToString(), corruptionData);
+                    errorLog.AddWarning(strWithPrefix);
                     fileExists = false;
                 }
             }
