@@ -1,7 +1,7 @@
 using Keysight.ModularInstruments.Core.Flash;
 using Agilent.ModularInstruments.PXIeRf.Cal.Flash;
 
-namespace Agilent.ModularInstruments.PXIeRf.Cal.flash
+namespace Agilent.ModularInstruments.PXIeRf.Cal.Flash
 {
 	// @cond INTERNAL_BREAKOUT
     internal class CalFileManager
