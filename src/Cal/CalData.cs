@@ -182,9 +182,9 @@ namespace Agilent.ModularInstruments.PXIeRf.Cal
             {
                 return array_reference[row_index, lower_index];
             }
-            slope = ((float)(value - y1)) / ((float)(y2 - y1));
+            slope = (value - y1) / (y2 - y1);
             intercept = array_reference[row_index, lower_index];
-            return (short)(intercept + ((float)(array_reference[row_index, lower_index + 1] - intercept) * slope));         
+            return (short)(intercept + ((array_reference[row_index, lower_index + 1] - intercept) * slope));         
         }
 
         internal float InterpolateBetweenColumns(int lower_index, float value, ref float[,] array_reference, int row_index)
@@ -204,7 +204,7 @@ namespace Agilent.ModularInstruments.PXIeRf.Cal
             }
             slope = (value - y1) / (y2 - y1);
             intercept = array_reference[row_index, lower_index];
-            return intercept + ((float)(array_reference[row_index, lower_index + 1] - intercept) * slope);
+            return intercept + ((array_reference[row_index, lower_index + 1] - intercept) * slope);
         }
 
           //// Interpolate between rows
@@ -223,9 +223,9 @@ namespace Agilent.ModularInstruments.PXIeRf.Cal
                 return array_reference[lower_index, column_index];
             }
 
-            slope = ((float)(value - x1)) / ((float)(x2 - x1));
+            slope = (value - x1) / (x2 - x1);
             intercept = array_reference[lower_index, column_index];
-            return (short)(intercept + ((float)(array_reference[lower_index + 1, column_index] - intercept) * slope));
+            return (short)(intercept + ((array_reference[lower_index + 1, column_index] - intercept) * slope));
         }
         internal short InterpolateBetweenRows(int lower_index, float value, ref short[,] array_reference, int column_index)
         {
@@ -244,7 +244,7 @@ namespace Agilent.ModularInstruments.PXIeRf.Cal
             }
             slope = (value - x1) / (x2 - x1);
             intercept = array_reference[lower_index, column_index];
-            return (short)(intercept + ((float)(array_reference[lower_index + 1, column_index] - intercept) * slope));
+            return (short)(intercept + ((array_reference[lower_index + 1, column_index] - intercept) * slope));
         }
 
         //// Perform a simple 2D Linear Interpolation using the original row values.
@@ -266,7 +266,7 @@ namespace Agilent.ModularInstruments.PXIeRf.Cal
             short y2 = InterpolateBetweenRows(row_index, row_value, ref array_reference, col_index + 1);
             float slope = ((float)col_value - (float)array_reference[0, col_index]) / ((float)array_reference[0, col_index + 1] -
                     (float)array_reference[0, col_index]);
-            return (short)(y1 + ((float)(y2 - y1) * slope));
+            return (short)(y1 + ((y2 - y1) * slope));
         }
 
         internal short Interpolate_2D(int row_index, float row_value, int col_index, int col_value, ref short[,] array_reference)
@@ -275,7 +275,7 @@ namespace Agilent.ModularInstruments.PXIeRf.Cal
             short y2 = InterpolateBetweenRows(row_index, row_value, ref array_reference, col_index + 1);
             float slope = ((float)col_value - (float)array_reference[0, col_index]) / ((float)array_reference[0, col_index + 1] -
                     (float)array_reference[0, col_index]);
-            return (short)(y1 + ((float)(y2 - y1) * slope));
+            return (short)(y1 + ((y2 - y1) * slope));
         }
         
             // Function to find a particular element in ascending order in the two-dimensional array in column 0
@@ -453,7 +453,7 @@ namespace Agilent.ModularInstruments.PXIeRf.Cal
         //This function performs a 2D search in a calibration table.
         internal int[] SearchIndices_2D(short row_value, short column_value, ref short[,] array_reference)
         {
-            int count;
+            int row_index;
             int col_index = array_reference.GetLength(1) / 2;
             int step_halve = col_index;
 
@@ -482,28 +482,28 @@ namespace Agilent.ModularInstruments.PXIeRf.Cal
             //// For row search, skip the header row and column.
             //// Find the two row indices to search the values in between the rows.
             step_halve = (array_reference.GetLength(0) / 2);
-            count = step_halve;
-            while ((step_halve > 1) && (row_value != array_reference[count, 0]))
+            row_index = step_halve;
+            while ((step_halve > 1) && (row_value != array_reference[row_index, 0]))
             {
-                while ((row_value < array_reference[count, 0]) && (step_halve > 1))
+                while ((row_value < array_reference[row_index, 0]) && (step_halve > 1))
                 {
                     step_halve = step_halve / 2;
-                    count = count - step_halve;
+                    row_index = row_index - step_halve;
                 }
-                while ((row_value > array_reference[count, 0]) && (step_halve > 1))
+                while ((row_value > array_reference[row_index, 0]) && (step_halve > 1))
                 {
                     step_halve = step_halve / 2;
-                    count = count + step_halve;
+                    row_index = row_index + step_halve;
                 }
             }
-            if (row_value < array_reference[count, 0])
+            if (row_value < array_reference[row_index, 0])
             {
-                count--;
+                row_index--;
             }
 
             //// return a new array with the valid row and column indices.
             int[] indices = new int[2];
-            indices[0] = count;
+            indices[0] = row_index;
             indices[1] = col_index;
             return indices;
         }
@@ -516,7 +516,7 @@ namespace Agilent.ModularInstruments.PXIeRf.Cal
             short i;
             short index = -1;
 
-            for (i = 0; i < 61; i++)
+            for (i = 0; i < OUT_ATTEN_LATCH.Length; i++)
             {
                 if (OutputAttenLatch == OUT_ATTEN_LATCH[i])
                 {
